@@ -1,0 +1,10 @@
+namespace TalviRio.AutoLaunch.Service
+{
+    public interface IAdPolicyProvider
+    {
+        /// <summary>
+        /// Returns the policy flag for the given key.
+        /// </summary>
+        bool GetAdPolicyValue(string adKey);
+    }
+}
