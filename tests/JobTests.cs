@@ -40,7 +40,7 @@ namespace TalviRio.Tests
                     { "TalviRio.AutoLaunchVantage.TargetedThemes", "commercial" }
                 };
                 string autoLaunchKey = @"SOFTWARE\" + AutoLaunchRegistryAgent.AutoLaunchRegKey;
-                Registry.CurrentUser.DeleteSubKeyTree(autoLaunchKey, false);
+                TestHost.DeleteKey(Registry.CurrentUser, autoLaunchKey);
                 try
                 {
                     await VantageAutoLaunchResponder.GetInstance().RespondToDailyEventAsync();
@@ -53,7 +53,7 @@ namespace TalviRio.Tests
                 }
                 finally
                 {
-                    Registry.CurrentUser.DeleteSubKeyTree(autoLaunchKey, false);
+                    TestHost.DeleteKey(Registry.CurrentUser, autoLaunchKey);
                 }
             }
         }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Microsoft.Win32;
 using Xunit;
 
 // The tests share the process's environment variables and registry keys.
@@ -64,6 +65,27 @@ namespace TalviRio.Tests
         private string[] Read()
         {
             return File.Exists(LaunchLog) ? File.ReadAllLines(LaunchLog).Select(line => line.Trim()).ToArray() : new string[0];
+        }
+
+        /// <summary>
+        /// Deletes a registry key with its subkeys, then each parent that this left empty.
+        /// </summary>
+        public static void DeleteKey(RegistryKey root, string path)
+        {
+            root.DeleteSubKeyTree(path, false);
+            for (int end = path.LastIndexOf('\\'); end > path.IndexOf('\\'); end = path.LastIndexOf('\\'))
+            {
+                path = path.Substring(0, end);
+                using (RegistryKey parent = root.OpenSubKey(path))
+                {
+                    if (parent == null || parent.SubKeyCount > 0 || parent.ValueCount > 0)
+                    {
+                        return;
+                    }
+                }
+
+                root.DeleteSubKey(path);
+            }
         }
 
         public void Dispose()

@@ -127,9 +127,9 @@ namespace TalviRio.AutoLaunch
             {
                 string osVersion = machineInfoAgent.OsVersion;
                 string minVersion = settingsAgent.GetSetting(AutoLaunchSettingsEnum.NewWindowsMinVersion);
-                // Strictly greater than the configured minimum; a missing or unparsable setting
-                // throws, is caught, and counts as not new Windows.
-                if (!string.IsNullOrEmpty(osVersion) && new Version(osVersion) > new Version(minVersion))
+                // The configured minimum or above; a missing or unparsable setting throws, is
+                // caught, and counts as not new Windows.
+                if (!string.IsNullOrEmpty(osVersion) && new Version(osVersion) >= new Version(minVersion))
                 {
                     isNewWindows = true;
                     Logger.Log(Logger.Level.Info, $"AutoLaunch: Os version is windows next, osVersion: {osVersion}");
@@ -341,8 +341,8 @@ namespace TalviRio.AutoLaunch
             int percentage = 0;
             // An unparsable percentage leaves 0, which never passes since the draw is at least 1.
             int.TryParse(chancePercentage, out percentage);
-            // Next(1, 100) returns 1 to 99, so 100 always passes and 99 also always passes.
-            int randInt = new Random(Guid.NewGuid().GetHashCode()).Next(1, 100);
+            // Next(1, 101) returns 1 to 100, so a percentage P passes P times in 100.
+            int randInt = new Random(Guid.NewGuid().GetHashCode()).Next(1, 101);
             bool isChancePercentageMet = randInt <= percentage;
             if (!isChancePercentageMet)
             {
@@ -397,9 +397,9 @@ namespace TalviRio.AutoLaunch
             bool isSmbFamily = false;
             foreach (string smbFamily in SmbFamilyPattern) 
             {
-                // Patterns are case-sensitive regular expressions, so "*" repeats the previous
-                // character rather than acting as a wildcard, and matching is not anchored.
-                Regex regex = new Regex(smbFamily);
+                // Patterns are wildcards over the whole family: "*" stands for any run of
+                // characters, and case is ignored.
+                Regex regex = new Regex("^" + Regex.Escape(smbFamily).Replace("\\*", ".*") + "$", RegexOptions.IgnoreCase);
                 if (regex.IsMatch(family))
                 {
                     isSmbFamily = true;
