@@ -311,14 +311,13 @@ namespace TalviRio.AutoLaunch
             // afterwards.
             if (!string.IsNullOrEmpty(targetedValue))
             {
-                // Substring match, so a short value matches any list entry containing it, such as
-                // "US" inside a longer code.
-                targetValue = targetedValue.ToUpperInvariant().Contains(actualValue.ToUpperInvariant());
+                // The value must equal one of the list's entries, case ignored.
+                targetValue = Array.IndexOf(targetedValue.ToUpperInvariant().Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries), actualValue.ToUpperInvariant()) >= 0;
             }
 
             if (!string.IsNullOrEmpty(excludedValue))
             {
-                targetValue = targetValue && !excludedValue.ToUpperInvariant().Contains(actualValue.ToUpperInvariant());
+                targetValue = targetValue && Array.IndexOf(excludedValue.ToUpperInvariant().Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries), actualValue.ToUpperInvariant()) < 0;
             }
 
             if (!targetValue)

@@ -15,23 +15,27 @@ namespace TalviRio.AutoLaunch.Service
         /// </summary>
         private RegistryKey GetRegistry()
         {
-            var userRoot = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
-            var subkey = userRoot.OpenSubKey(AutoLaunchRegKey, true);
-            if (subkey == null)
+            using (var userRoot = Registry.CurrentUser.OpenSubKey("SOFTWARE", true))
             {
-                // Copying happens only when the new key is absent, so later changes to the legacy
-                // key are not picked up.
-                subkey = userRoot.CreateSubKey(AutoLaunchRegKey);
-                var legacyKey = userRoot.OpenSubKey(AutoLaunchRegKeyLegacy, true);
-                if (legacyKey != null)
+                var subkey = userRoot.OpenSubKey(AutoLaunchRegKey, true);
+                if (subkey == null)
                 {
-                    foreach(var name in legacyKey.GetValueNames()) 
+                    // Copying happens only when the new key is absent, so later changes to the legacy
+                    // key are not picked up.
+                    subkey = userRoot.CreateSubKey(AutoLaunchRegKey);
+                    using (var legacyKey = userRoot.OpenSubKey(AutoLaunchRegKeyLegacy, true))
                     {
-                        subkey.SetValue(name, legacyKey.GetValue(name));
+                        if (legacyKey != null)
+                        {
+                            foreach(var name in legacyKey.GetValueNames()) 
+                            {
+                                subkey.SetValue(name, legacyKey.GetValue(name));
+                            }
+                        }
                     }
                 }
+                return subkey;
             }
-            return subkey;
         }
 
         public object GetValue(string name)

@@ -38,9 +38,11 @@ namespace TalviRio.AutoLaunch.Service
         {
             // Read-only access to the machine-wide policy hive; a missing policy key leads to a
             // caught exception.
-            var localRoot = Registry.LocalMachine.OpenSubKey("SOFTWARE", false);
-            var subkey = localRoot.OpenSubKey(ADRegistryRoot, false);
-            return subkey;
+            using (var localRoot = Registry.LocalMachine.OpenSubKey("SOFTWARE", false))
+            {
+                var subkey = localRoot.OpenSubKey(ADRegistryRoot, false);
+                return subkey;
+            }
         }
     }
 }

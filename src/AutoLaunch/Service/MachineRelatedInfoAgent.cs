@@ -180,7 +180,10 @@ namespace TalviRio.AutoLaunch.Service
                     {
                         // Either key or value may be absent, so this can yield null rather than an
                         // empty string.
-                        capiSegment = currentUserKey.OpenSubKey(EvritraRegistryPath)?.GetValue(UserProfileRegistryKey)?.ToString();
+                        using (RegistryKey evritraKey = currentUserKey.OpenSubKey(EvritraRegistryPath))
+                        {
+                            capiSegment = evritraKey?.GetValue(UserProfileRegistryKey)?.ToString();
+                        }
                     }
                 }
             }

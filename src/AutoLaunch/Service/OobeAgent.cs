@@ -20,27 +20,29 @@ namespace TalviRio.AutoLaunch.Service
 
             try
             {
-                // Reads the 32-bit registry view. The key is not disposed here.
-                RegistryKey key = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(@"SOFTWARE\Evritra\OOBE", false);
-
-                // Three or more value names are required before reading. A missing named value
-                // still throws and is caught, giving null.
-                if (key != null && key.GetValueNames().Length >= 3)
+                // Reads the 32-bit registry view; both keys are disposed after the read.
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, RegistryView.Registry32))
+                using (RegistryKey key = baseKey.OpenSubKey(@"SOFTWARE\Evritra\OOBE", false))
                 {
-                    // Each value must parse as a short, or the method ends with null.
-                    var oobeTimeCount = short.Parse(key.GetValue(@"OobeTimeCount").ToString());
-                    var oobeTimeCountInterval = short.Parse(key.GetValue(@"OobeTimeCountInterval").ToString());
-                    var quietPeriodMinutes = short.Parse(key.GetValue(@"QuietPeriodMinutes").ToString());
+                    // Three or more value names are required before reading. A missing named value
+                    // still throws and is caught, giving null.
+                    if (key != null && key.GetValueNames().Length >= 3)
+                    {
+                        // Each value must parse as a short, or the method ends with null.
+                        var oobeTimeCount = short.Parse(key.GetValue(@"OobeTimeCount").ToString());
+                        var oobeTimeCountInterval = short.Parse(key.GetValue(@"OobeTimeCountInterval").ToString());
+                        var quietPeriodMinutes = short.Parse(key.GetValue(@"QuietPeriodMinutes").ToString());
 
-                    // Elapsed time is count times interval, compared with the quiet period. For
-                    // example 5 × 10 = 50 ≤ 60 still counts as quiet.
-                    isQuietTime = oobeTimeCount * oobeTimeCountInterval <= quietPeriodMinutes;
+                        // Elapsed time is count times interval, compared with the quiet period. For
+                        // example 5 × 10 = 50 ≤ 60 still counts as quiet.
+                        isQuietTime = oobeTimeCount * oobeTimeCountInterval <= quietPeriodMinutes;
 
-                    Logger.Log(Logger.Level.Info, $"OobeAgent.ReadIsQuietTimeRegistry values: count:{oobeTimeCount}, interval:{oobeTimeCountInterval}, quietPeriod:{quietPeriodMinutes}.");
-                }
-                else
-                {
-                    Logger.Log(Logger.Level.Info, $"OobeAgent.ReadIsQuietTimeRegistry oobeKey not valid.");
+                        Logger.Log(Logger.Level.Info, $"OobeAgent.ReadIsQuietTimeRegistry values: count:{oobeTimeCount}, interval:{oobeTimeCountInterval}, quietPeriod:{quietPeriodMinutes}.");
+                    }
+                    else
+                    {
+                        Logger.Log(Logger.Level.Info, $"OobeAgent.ReadIsQuietTimeRegistry oobeKey not valid.");
+                    }
                 }
 
             }
