@@ -22,6 +22,7 @@ namespace TalviRio.AutoLaunch
 
         private string MinimumSupportedVersion = "4.25.1.0";
         private readonly string VantageProtocal = "evritra-companion:PARAM?launchMode=AutoLaunch";
+        private static readonly char[] ListSeparators = { ',', ';', ' ' };
         private readonly List<string> SmbFamilyPattern = new List<string> { "thinkpad e*", "evritra V*", "evritraV*", "evritra_V*", "evritra-V*" };
 
         public VantageAutoLaunchAgent(
@@ -312,12 +313,12 @@ namespace TalviRio.AutoLaunch
             if (!string.IsNullOrEmpty(targetedValue))
             {
                 // The value must equal one of the list's entries, case ignored.
-                targetValue = Array.IndexOf(targetedValue.ToUpperInvariant().Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries), actualValue.ToUpperInvariant()) >= 0;
+                targetValue = Array.IndexOf(targetedValue.ToUpperInvariant().Split(ListSeparators, StringSplitOptions.RemoveEmptyEntries), actualValue.ToUpperInvariant()) >= 0;
             }
 
             if (!string.IsNullOrEmpty(excludedValue))
             {
-                targetValue = targetValue && Array.IndexOf(excludedValue.ToUpperInvariant().Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries), actualValue.ToUpperInvariant()) < 0;
+                targetValue = targetValue && Array.IndexOf(excludedValue.ToUpperInvariant().Split(ListSeparators, StringSplitOptions.RemoveEmptyEntries), actualValue.ToUpperInvariant()) < 0;
             }
 
             if (!targetValue)
