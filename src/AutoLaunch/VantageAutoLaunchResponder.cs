@@ -26,9 +26,8 @@ namespace TalviRio.AutoLaunch
             IAutoLaunchSettingsProvider settingProvider = new AutoLaunchSettingsProvider();
             IInternetStatusProvider internetStatusProvider = new InternetStatusProvider();
             IVersionProvider versionAgent = new VantageVersionProvider();
-            IMachineInfoProvider machineInfoProvider = new MachineRelatedInfoAgent();
-            // The cast assumes the provider is the concrete agent created on the line above.
-            await (machineInfoProvider as MachineRelatedInfoAgent).InitializeMachineInfo();
+            MachineRelatedInfoAgent machineInfoProvider = new MachineRelatedInfoAgent();
+            await machineInfoProvider.InitializeMachineInfo();
             IAdPolicyProvider evritraAdPolicyProvider = new EvritraAdPolicyProvider();
             IOobeAgent oobeAgent = new OobeAgent();
             VantageAutoLaunchAgent autoLaunchVantageAgent = new VantageAutoLaunchAgent(
