@@ -346,7 +346,7 @@ namespace TalviRio.AutoLaunch
             bool isChancePercentageMet = randInt <= percentage;
             if (!isChancePercentageMet)
             {
-                Logger.Log(Logger.Level.Info, string.Format($"Vantage won't launch for Chance percentage not met, percentage:{percentage}, randInt:{randInt}."));
+                Logger.Log(Logger.Level.Info, $"Vantage won't launch for Chance percentage not met, percentage:{percentage}, randInt:{randInt}.");
             }
             return isChancePercentageMet;
         }
@@ -424,11 +424,10 @@ namespace TalviRio.AutoLaunch
             bool succeed = false;
             try
             {
-                string args = VantageProtocal;
                 ProcessStartInfo info = new ProcessStartInfo()
                 {
                     UseShellExecute = true,
-                    FileName = args
+                    FileName = VantageProtocal
                 };
 
                 // Shell execute lets the protocol handler open the companion app from the custom

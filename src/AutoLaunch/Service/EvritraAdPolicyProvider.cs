@@ -40,8 +40,7 @@ namespace TalviRio.AutoLaunch.Service
             // caught exception.
             using (var localRoot = Registry.LocalMachine.OpenSubKey("SOFTWARE", false))
             {
-                var subkey = localRoot.OpenSubKey(ADRegistryRoot, false);
-                return subkey;
+                return localRoot.OpenSubKey(ADRegistryRoot, false);
             }
         }
     }
