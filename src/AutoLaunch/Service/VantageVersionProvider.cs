@@ -170,7 +170,7 @@ namespace TalviRio.AutoLaunch.Service
                 Environment.GetFolderPath(
                     Environment.SpecialFolder.LocalApplicationData),
                     "Packages\\" +
-                    "E046963F.EvritraCompanion_k1h2ywk1493x8" +
+                    VantagePackageName +
                     "\\LocalState\\AppState.xml");
             }
         }
