@@ -21,7 +21,7 @@ namespace TalviRio.AutoLaunch
         private IOobeAgent oobeAgent;
 
         private string MinimumSupportedVersion = "4.25.1.0";
-        private readonly string VantageProtocal = "evritra-companion:PARAM?launchMode=AutoLaunch";
+        private readonly string VantageProtocol = "evritra-companion:PARAM?launchMode=AutoLaunch";
         private static readonly char[] ListSeparators = { ',', ';', ' ' };
         private readonly List<string> SmbFamilyPattern = new List<string> { "thinkpad e*", "evritra V*", "evritraV*", "evritra_V*", "evritra-V*" };
 
@@ -155,7 +155,7 @@ namespace TalviRio.AutoLaunch
 
             Logger.Log(Logger.Level.Info, "AutoLaunch currentVersion: " + currentVersion + ", lastrunVersion:" + lastVersion);
 
-            // Specical value mean everyone should show.
+            // Special value means everyone should show.
             if (IsInSpecialDays() && !string.IsNullOrEmpty(currentVersion) && IsSupportedVersion(currentVersion))
             {
                 return true;
@@ -427,7 +427,7 @@ namespace TalviRio.AutoLaunch
                 ProcessStartInfo info = new ProcessStartInfo()
                 {
                     UseShellExecute = true,
-                    FileName = VantageProtocal
+                    FileName = VantageProtocol
                 };
 
                 // Shell execute lets the protocol handler open the companion app from the custom

@@ -13,14 +13,14 @@ namespace TalviRio.ContractHandlers.SupportDocuments
 		/// </summary>
 		public static Response Handle(string payload, Action<Response> progressCallback = null)
 		{
-			return GetSupportDocments(payload, progressCallback).Result;
+			return GetSupportDocuments(payload, progressCallback).Result;
 		}
 
 		/// <summary>
 		/// The progress callback is accepted for the handler signature but never invoked; the only
 		/// response produced is a single End response.
 		/// </summary>
-		public static async Task<Response> GetSupportDocments(string payload, Action<Response> progressCallback = null)
+		public static async Task<Response> GetSupportDocuments(string payload, Action<Response> progressCallback = null)
 		{
 			if (string.IsNullOrWhiteSpace(payload))
 			{
