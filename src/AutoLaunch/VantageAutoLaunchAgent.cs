@@ -181,9 +181,9 @@ namespace TalviRio.AutoLaunch
                     lastVersion += ".0";
                 }
 
-                Version version1 = new Version(currentVersion);
-                Version version2 = new Version(lastVersion);
-                if (version1 > version2)
+                Version current = new Version(currentVersion);
+                Version last = new Version(lastVersion);
+                if (current > last)
                 {
                     versionUpdated = true;
                 }
@@ -242,10 +242,10 @@ namespace TalviRio.AutoLaunch
             bool isVersionSupport = false;
             try
             {
-                Version supportedVersion = new Version(version);
-                Version leastVersion = new Version(MinimumSupportedVersion);
+                Version checkedVersion = new Version(version);
+                Version minimumVersion = new Version(MinimumSupportedVersion);
 
-                isVersionSupport = supportedVersion >= leastVersion;
+                isVersionSupport = checkedVersion >= minimumVersion;
             }
             catch(Exception ex)
             {

@@ -200,9 +200,9 @@ namespace TalviRio.AutoLaunch.Service
             string segment;
             using (var currentUserKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default))
             {
-                var vantageServiceValue = currentUserKey.OpenSubKey(VantageServicePath);
-                segment = vantageServiceValue?.GetValue(SegmentValueName)?.ToString();
-                vantageServiceValue?.Close();
+                var vantageServiceKey = currentUserKey.OpenSubKey(VantageServicePath);
+                segment = vantageServiceKey?.GetValue(SegmentValueName)?.ToString();
+                vantageServiceKey?.Close();
             }
 
             return segment;

@@ -54,11 +54,11 @@ namespace TalviRio.AutoLaunch.Service
             {
                 var packageManager = new PackageManager();
                 // Looks up the package for the current user's SID only.
-                IEnumerable<Windows.ApplicationModel.Package> FindAllPackagesForUser = packageManager.FindPackagesForUser(UserInformationProvider.Instance.GetUserInformation().SID, VantagePackageName);
+                IEnumerable<Windows.ApplicationModel.Package> packages = packageManager.FindPackagesForUser(UserInformationProvider.Instance.GetUserInformation().SID, VantagePackageName);
 
-                if (FindAllPackagesForUser != null)
+                if (packages != null)
                 {
-                    foreach (var package in FindAllPackagesForUser)
+                    foreach (var package in packages)
                     {
                         if (VantagePackageName.ToLowerInvariant().CompareTo(package.Id.FamilyName.ToLowerInvariant()) == 0)
                         {
