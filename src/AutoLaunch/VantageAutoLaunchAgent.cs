@@ -3,7 +3,6 @@ using Evritra.VantageService.Utilities.LogUtil;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 

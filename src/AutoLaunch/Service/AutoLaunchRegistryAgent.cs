@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using System;
-using System.Net.NetworkInformation;
 
 namespace TalviRio.AutoLaunch.Service
 {

@@ -2,8 +2,6 @@ using Evritra.VantageService.Utilities.Addin;
 using Evritra.VantageService.Utilities.LogUtil;
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization.Json;
-using System.Net.NetworkInformation;
 
 namespace TalviRio.AutoLaunch.Service
 {

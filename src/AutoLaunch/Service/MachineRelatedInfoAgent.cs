@@ -264,7 +264,7 @@ namespace TalviRio.AutoLaunch.Service
                             if (cultureNames != null && cultureNames.Length >= 1)
                             {
                                 customizedLang = cultureNames[0] ?? currCultureName;
-                            };
+                            }
                             // Plain substring replace on the primary tag, so "no" becomes "nb".
                             customizedLang = customizedLang.Replace("no", "nb");
                         }

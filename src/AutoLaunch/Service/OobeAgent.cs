@@ -21,7 +21,7 @@ namespace TalviRio.AutoLaunch.Service
             try
             {
                 // Reads the 32-bit registry view; both keys are disposed after the read.
-                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, RegistryView.Registry32))
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
                 using (RegistryKey key = baseKey.OpenSubKey(@"SOFTWARE\Evritra\OOBE", false))
                 {
                     // Three or more value names are required before reading. A missing named value

@@ -6,7 +6,6 @@ using Windows.Management.Deployment;
 using Evritra.Modern.Utilities.Services.SystemContext.Shared;
 using System.IO;
 using TalviRio.AutoLaunch.Model;
-using TalviRio.AutoLaunch.Service;
 using Evritra.VantageService.Utilities.LogUtil;
 
 namespace TalviRio.AutoLaunch.Service
