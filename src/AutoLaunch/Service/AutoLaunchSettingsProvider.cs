@@ -7,7 +7,7 @@ namespace TalviRio.AutoLaunch.Service
 {
     public class AutoLaunchSettingsProvider : IAutoLaunchSettingsProvider
     {
-        private Dictionary<AutoLaunchSettingsEnum, string> settingsKey = new Dictionary<AutoLaunchSettingsEnum, string>
+        private Dictionary<AutoLaunchSettingsEnum, string> cloudSettingKeys = new Dictionary<AutoLaunchSettingsEnum, string>
         {
             {AutoLaunchSettingsEnum.AutoLaunchEnabled, "TalviRio.AutoLaunchVantage.IsEnabled"},
             {AutoLaunchSettingsEnum.ChancePercentage, "TalviRio.AutoLaunchVantage.ChancePercentage"},
@@ -35,7 +35,7 @@ namespace TalviRio.AutoLaunch.Service
                 // Each call reads the current cloud settings rather than caching them.
                 if (AddinEnvironment.CloudSettings != null)
                 {
-                    var actualKey = settingsKey[settingKey];
+                    var actualKey = cloudSettingKeys[settingKey];
                     value = AddinEnvironment.CloudSettings[actualKey];
                 }
             }
